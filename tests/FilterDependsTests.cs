@@ -4,7 +4,6 @@ using System.IO;
 using Microsoft.Win32;
 using Xunit;
 
-using FilterLib;
 using PrivotixXmlData;
 using Op = PrivotixXmlData.MachDepends.DependsOp;
 using Target = PrivotixXmlData.MachDepends.DependsTarget;
