@@ -84,6 +84,10 @@ namespace FilterLib.Tests
 			Registry.SetValue( "HKEY_CLASSES_ROOT\\CLSID\\" + m_sClsid + "\\LocalServer32", "", m_sVersioned );
 			Assert.True( Check( Dep( Target.com, Op.eq, "1.0.0.0", m_sClsid ) ) );
 			Assert.False( Check( Dep( Target.com, Op.gt, "1.0.0.0", m_sClsid ) ) );
+			// a server file with no version resource is a dependency failure, not an error
+			Registry.SetValue( "HKEY_CLASSES_ROOT\\CLSID\\" + m_sClsid + "\\LocalServer32", "", WriteFile( "plain.txt", "x" ) );
+			Assert.False( Check( Dep( Target.com, Op.neq, "1.0", m_sClsid ) ) );
+			Assert.Empty( m_lEvents );
 		}
 		
 		[Fact]

@@ -84,7 +84,13 @@ namespace FilterLib
 				// else, value has a non-zero length string
 				String completeFilename = (String) value;
 				CMachInfo info = new CMachInfo();
-				info.GetFileVersion( ref sFileVersion , completeFilename ) ;
+				if ( info.GetFileVersion( ref sFileVersion , completeFilename ) != CMachInfo.ReturnCode.nSuccess )
+				{
+					// unable to retrieve file version
+					throw new PluginException(
+						PluginLib.ReturnCode.nDependencyFailure,
+						"Unable to retrieve file version!");
+				}
 				return sFileVersion;
 			}
 		}
