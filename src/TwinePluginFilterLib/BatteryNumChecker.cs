@@ -26,8 +26,8 @@ namespace FilterLib
 		public BatteryNumChecker(MachDepends md)
 		{
 			m_sBatteryNum = md.Data;
-			m_opDepends = (MachDepends.DependsOp)md.Op;
-			m_dtTarget = (MachDepends.DependsTarget)md.Target;
+			m_opDepends = md.Op;
+			m_dtTarget = md.Target;
 		}
 		
 		/// <summary>

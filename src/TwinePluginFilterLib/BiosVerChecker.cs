@@ -25,7 +25,7 @@ namespace FilterLib
 			BiosVerChecker( MachDepends md )
 		{
 			m_sBiosVer = md.Data;
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>

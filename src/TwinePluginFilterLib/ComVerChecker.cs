@@ -28,10 +28,10 @@ namespace FilterLib
 		public
 			ComVerChecker( MachDepends md )
 		{
-			m_bTargetReq = (bool)md.TargetReq;
+			m_bTargetReq = md.TargetReq;
 			m_sComObjectGuid = md.GetProperPath();
 			m_sFileVersion = md.Data;
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>

@@ -27,10 +27,10 @@ namespace FilterLib
 		public
 			FileDateChecker( MachDepends md )
 		{
-			m_bTargetReq = (bool)md.TargetReq;
+			m_bTargetReq = md.TargetReq;
 			m_sFilePath = System.Environment.ExpandEnvironmentVariables(md.GetProperPath());
 			m_dtFile = PrivotixXmlData.Util.StringToDate( md.Data );
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>

@@ -26,10 +26,10 @@ namespace FilterLib
 		public
 			FileSizeChecker( MachDepends md )
 		{
-			m_bTargetReq = (bool)md.TargetReq;
+			m_bTargetReq = md.TargetReq;
 			m_sFilePath = System.Environment.ExpandEnvironmentVariables(md.GetProperPath());
 			m_nFileSize = Int64.Parse(md.Data, System.Globalization.CultureInfo.InvariantCulture);
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>

@@ -23,10 +23,10 @@ namespace FilterLib
 		public
 			FileVerChecker( MachDepends md )
 		{
-			m_bTargetReq = (bool)md.TargetReq;
+			m_bTargetReq = md.TargetReq;
 			m_sFilePath = System.Environment.ExpandEnvironmentVariables(md.GetProperPath());
 			m_sFileVersion = md.Data;
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>

@@ -24,7 +24,7 @@ namespace FilterLib
 			OsVerChecker( MachDepends md )
 		{
 			m_sOsVersion = md.Data;
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>

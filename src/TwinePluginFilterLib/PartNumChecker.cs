@@ -30,7 +30,7 @@ namespace FilterLib
 			// split input by white space
 			m_asPartNumbers = md.Data.Split( (char[])null, N_MAX_PART_NUMBERS, StringSplitOptions.RemoveEmptyEntries );
 			
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>

@@ -25,7 +25,7 @@ namespace FilterLib
 			PnPDeviceChecker( MachDepends md )
 		{
 			m_sDeviceID = md.Data;
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>

@@ -30,7 +30,7 @@ namespace FilterLib
 		public
 			RegStringChecker( MachDepends md )
 		{
-			m_bTargetReq = (bool)md.TargetReq;
+			m_bTargetReq = md.TargetReq;
 			// get cross-platform path
 			string path = md.GetProperPath();
 			
@@ -49,7 +49,7 @@ namespace FilterLib
 			m_sRegValueName = path.Substring(index + 1);
 			
 			m_sRegValue = md.Data;
-			m_opDepends = (MachDepends.DependsOp)md.Op;
+			m_opDepends = md.Op;
 		}
 		
 		/// <summary>
